@@ -672,7 +672,7 @@ namespace PosTranslatorCommon
 
             string description = dataline.Trim();
 
-            changeQuantity = new PosLineItem(PosLineItemType.Product);
+            changeQuantity = new PosLineItem(PosLineItemType.Item);
             changeQuantity.quantity = quantity;
             changeQuantity.amount = amount;
             changeQuantity.text = description;
@@ -738,7 +738,7 @@ namespace PosTranslatorCommon
 
         private PosLineItem CreateNewLineItem(ref PosTransaction transaction, ref PosLineItem changeQuantity, ref List<CurrentItem> realQuantities, string dataLine, out int itemNum, string internalEnd)
         {
-            PosLineItem lineItem = new PosLineItem(PosLineItemType.None);
+            PosLineItem lineItem = new PosLineItem(PosLineItemType.Unset);
             try
             {
                 lineItem.internalUTC = Convert.ToInt64(internalEnd.Replace(".", ""));
@@ -775,7 +775,7 @@ namespace PosTranslatorCommon
             // unless the text mentions lottery.
             if(lineItem.amount >= 0)
             {
-                lineItem.SetLineItemType(PosLineItemType.Product);
+                lineItem.SetLineItemType(PosLineItemType.Item);
                 if (transaction.extNum6.HasValue)
                 {
                     transaction.extNum6 += lineItem.amount;
@@ -802,7 +802,7 @@ namespace PosTranslatorCommon
                     {
                         transaction.extBool4 = true;
                     }
-                    lineItem.SetLineItemType(PosLineItemType.Product);
+                    lineItem.SetLineItemType(PosLineItemType.Item);
                 }
             }
 

@@ -23,6 +23,8 @@ namespace PosTranslatorCommon.DataModel
         Item,
         Command,
         Globalization,
+        Text,
+        Discount,
     }
 
     public class PosLineItem
