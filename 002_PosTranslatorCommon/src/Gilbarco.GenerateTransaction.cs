@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using PosTranslatorCommon.DataModel;
+using PosTranslatorCommon.Util;
 
 namespace PosTranslatorCommon
 {
     public partial class Gilbarco
     {
         /// <summary>
-        /// Translates one record, end marker included, into a transaction.
+        /// Translates one record, end marker included, into a transaction; a record with a
+        /// "Clock In" or "Clock Out" line gives a clock record instead.
         /// </summary>
         private void GenerateTransaction(List<string> oneRecord, List<SLCloudPosTransaction> transactions, List<ClockInClockOut> clocks)
         {
@@ -17,6 +19,7 @@ namespace PosTranslatorCommon
             List<CurrentItem> realQuantities = new List<CurrentItem>();
             List<PosLineItem> itemLines = new List<PosLineItem>();
             double runningTotal = 0;
+            string clockType = null;
 
             string transNumId = GetTransNumId(oneRecord);
             if (!string.IsNullOrEmpty(transNumId)) transaction.transactionNumber = Convert.ToUInt64(transNumId);
@@ -66,8 +69,25 @@ namespace PosTranslatorCommon
                 }
                 else if (dataline.StartsWith("Transaction Resumed:")) transaction.transactionTypeCode = "Resumed";
                 else if (dataline.StartsWith("No Sale")) transaction.transactionTypeCode = "NoSale";
+                else if (dataline.StartsWith("Clock In")) clockType = "Clock In";
+                else if (dataline.StartsWith("Clock Out")) clockType = "Clock Out";
 
                 AddTextLine(ref transaction, dataline, internalEnd);
+            }
+
+            if (clockType != null)
+            {
+                ClockInClockOut clock = new ClockInClockOut();
+                clock.operatorId = GetOperator(oneRecord);
+                clock.type = clockType;
+                clock.source = Source;
+
+                DateTime eventTime = DateTimeExtensions.EpochMillisecondsToDateTimeUtc(transaction.externalStart);
+                if (clockType == "Clock In") clock.starttime = eventTime;
+                else clock.endtime = eventTime;
+
+                clocks.Add(clock);
+                return;
             }
 
             // Quantity changes update realQuantities, which holds one entry per item line in order.
