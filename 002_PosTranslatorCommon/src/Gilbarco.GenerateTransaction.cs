@@ -57,8 +57,9 @@ namespace PosTranslatorCommon
 
                 if (dataline.StartsWith("EventTime:"))
                 {
-                    transaction.externalStart = MakeDateTime(GetDateTime(dataline));
-                    transaction.extNum1 = FormatStartTimeFromDate(GetDateTime(dataline));
+                    string eventTime = GetDateTime(dataline);
+                    transaction.externalStart = MakeDateTime(eventTime);
+                    transaction.extNum1 = FormatStartTimeFromDate(eventTime);
                 }
                 else if (dataline.StartsWith("TOTAL")) transaction.amount = ExtractPositiveAmount(dataline);
                 else if (dataline.StartsWith("Refund Transaction")) transaction.transactionTypeCode = "Refund";
@@ -82,9 +83,9 @@ namespace PosTranslatorCommon
                 clock.type = clockType;
                 clock.source = Source;
 
-                DateTime eventTime = DateTimeExtensions.EpochMillisecondsToDateTimeUtc(transaction.externalStart);
-                if (clockType == "Clock In") clock.starttime = eventTime;
-                else clock.endtime = eventTime;
+                DateTime clockTime = DateTimeExtensions.EpochMillisecondsToDateTimeUtc(transaction.externalStart);
+                if (clockType == "Clock In") clock.starttime = clockTime;
+                else clock.endtime = clockTime;
 
                 clocks.Add(clock);
                 return;
