@@ -51,10 +51,10 @@ namespace PosTranslatorCommon.Tests
             PosLineItem cash = new PosLineItem(PosLineItemType.CashTender);
             Assert.Equal("cashTender", cash.type);
 
-            foreach (var tender in new[] { PosLineItemType.CashTender, PosLineItemType.Check, PosLineItemType.NonCashTender, PosLineItemType.Reconcile, PosLineItemType.Item, PosLineItemType.Command, PosLineItemType.Globalization })
+            foreach (var tender in new[] { PosLineItemType.CashTender, PosLineItemType.Check, PosLineItemType.NonCashTender, PosLineItemType.Reconcile })
                 Assert.True(new PosLineItem(tender).IsTender);
-            Assert.False(new PosLineItem(PosLineItemType.SalesTotal).IsTender);
-            Assert.False(new PosLineItem(PosLineItemType.ChangeDue).IsTender);
+            foreach (var other in new[] { PosLineItemType.SalesTotal, PosLineItemType.ChangeDue, PosLineItemType.Item, PosLineItemType.Command, PosLineItemType.Globalization })
+                Assert.False(new PosLineItem(other).IsTender);
 
             string json = JsonSerializer.Serialize(cash);
             Assert.Contains("\"type\":\"cashTender\"", json);

@@ -74,8 +74,7 @@ namespace PosTranslatorCommon.DataModel
         }
 
         /// <summary>
-        /// Skipped by JSON because it is computed from Type; note Item, Command and Globalization
-        /// count as tender here while ChangeDue and SalesTotal do not.
+        /// Skipped by JSON because it is computed from Type.
         /// </summary>
         [JsonIgnore]
         public bool IsTender
@@ -88,9 +87,6 @@ namespace PosTranslatorCommon.DataModel
                     case PosLineItemType.Check:
                     case PosLineItemType.NonCashTender:
                     case PosLineItemType.Reconcile:
-                    case PosLineItemType.Item:
-                    case PosLineItemType.Command:
-                    case PosLineItemType.Globalization:
                         return true;
                 }
                 return false;
