@@ -75,8 +75,8 @@ namespace PosTranslatorCommon
             string json = "";
             json += "{";
             json += string.Format(" \"translator\": \"{0}\",\n", translator);
-            json += string.Format(" \"verion\": \"{0}\",\n", version);
-            json += string.Format(" \"lineEquals\": \"\\n\",\n");
+            json += string.Format(" \"version\": \"{0}\",\n", version);
+            json += string.Format(" \"lineEquals\": \"\\n\"\n");
             json += "}";
 
             return json;

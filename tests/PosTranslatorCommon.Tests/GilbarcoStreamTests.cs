@@ -45,7 +45,7 @@ namespace PosTranslatorCommon.Tests
         {
             PosTranslator translator = new Gilbarco();
 
-            Assert.Equal("{ \"translator\": \"Gilbarco\",\n \"verion\": \"1.0\",\n \"lineEquals\": \"\\n\",\n}", translator.GetEndOfTransactionDetection("Gilbarco", "1.0"));
+            Assert.Equal("{ \"translator\": \"Gilbarco\",\n \"version\": \"1.0\",\n \"lineEquals\": \"\\n\"\n}", translator.GetEndOfTransactionDetection("Gilbarco", "1.0"));
             Assert.Equal("{\n  \"translator\": null,\n  \"version\": null,\n  \"isRaw\": false,\n  \"lineEquals\": null\n}", translator.GetEndOfTransactionDetection().ReplaceLineEndings("\n"));
         }
 
