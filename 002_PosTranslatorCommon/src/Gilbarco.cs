@@ -340,13 +340,9 @@ namespace PosTranslatorCommon
                 }
             }
 
-            var ret = "";
-            foreach (var k in retVal)
-            {
-                // The kept lines are joined without their CRLF separators, so the returned chars
-                // are not byte-for-byte the original tail.
-                ret += k;
-            }
+            // The kept lines are joined with their CRLF separators, so the returned chars are the
+            // original tail.
+            var ret = string.Join("\r\n", retVal);
 
             // Side effect: lines is replaced by the unfinished tail and purgedLines is emptied.
             lines = retVal;
@@ -355,9 +351,8 @@ namespace PosTranslatorCommon
         }
 
         /// <summary>
-        /// Walks back from the last line and takes each line's length plus one off the buffer count
-        /// until it reaches an end-marker line. The "-1 + 2" nets to one char per line, even though
-        /// the CRLF separator is two chars.
+        /// Walks back from the last line and takes each line's length, plus two for the CRLF after
+        /// every line but the last, off the buffer count until it reaches an end-marker line.
         /// </summary>
         public int GetPurgeIndex()
         {
@@ -384,12 +379,12 @@ namespace PosTranslatorCommon
                     }
                     else
                     {
-                        retVal -= transLines[i].Length - 1 + 2;
+                        retVal -= transLines[i].Length + (i < transLines.Count - 1 ? 2 : 0);
                     }
                 }
                 else
                 {
-                    retVal -= transLines[i].Length - 1 + 2;
+                    retVal -= transLines[i].Length + (i < transLines.Count - 1 ? 2 : 0);
                 }
             }
 

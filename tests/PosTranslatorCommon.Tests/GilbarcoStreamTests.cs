@@ -29,7 +29,7 @@ namespace PosTranslatorCommon.Tests
             Assert.Equal(Banner, translator.GetPurgedLines());
             Assert.Single(translator.DequeueTransactions());
 
-            Assert.Equal(string.Concat(Tail), new string(translator.GetRemainderBuffer().ToArray()));
+            Assert.Equal(string.Join("\r\n", Tail), new string(translator.GetRemainderBuffer().ToArray()));
             Assert.Equal(Tail, translator.lines);
             Assert.Empty(translator.DequeueTransactions());
 
@@ -37,7 +37,7 @@ namespace PosTranslatorCommon.Tests
             translator.EnqueueChars(ended.ToCharArray());
             Assert.Equal(ended.Length, translator.GetPurgeIndex());
             translator.EnqueueChars((ended + "\r\n" + Tail[0]).ToCharArray());
-            Assert.Equal(ended.Length + 1, translator.GetPurgeIndex());
+            Assert.Equal(ended.Length + 2, translator.GetPurgeIndex());
         }
 
         [Fact]
