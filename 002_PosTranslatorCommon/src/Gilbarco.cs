@@ -513,8 +513,7 @@ namespace PosTranslatorCommon
         }
 
         /// <summary>
-        /// Encodes hour and minute as a decimal like "9.5", so 09:05 and 09:50 both become 9.5.
-        /// This differs from ConvertTimeToDouble, which gives 9.05 for 09:05.
+        /// Encodes hour and minute as a decimal like "9.05" for 09:05, as ConvertTimeToDouble does.
         /// </summary>
         private double GetTime(string dataline)
         {
@@ -529,7 +528,7 @@ namespace PosTranslatorCommon
             int hour = Convert.ToDateTime(time).Hour;
             int min = Convert.ToDateTime(time).Minute;
 
-            string timeString = hour.ToString() + '.' + min.ToString();
+            string timeString = hour.ToString() + '.' + min.ToString("00");
 
             return Convert.ToDouble(timeString);
         }
@@ -677,8 +676,8 @@ namespace PosTranslatorCommon
             {
                 // extNum6 removes the old quantity's share at unit price and adds the new amount.
                 // For example, amount 6.00 at new quantity 3 with old quantity 1 gives 15 - 2 + 6
-                // = 19. A quantity of 0 divides by zero.
-                transaction.extNum6 = transaction.extNum6 - ((amount/quantity)*scanAmount);
+                // = 19. A quantity of 0 removes the tracked item's amount instead.
+                transaction.extNum6 = transaction.extNum6 - (quantity != 0 ? (amount/quantity)*scanAmount : realQuantities.Where(it => it.description == description && it.quantity == scanAmount).Select(it => it.amount).FirstOrDefault());
                 transaction.extNum6 = transaction.extNum6 + amount;
             }
             else transaction.extNum6 = amount;

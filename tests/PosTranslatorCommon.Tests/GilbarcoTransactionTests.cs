@@ -85,6 +85,22 @@ namespace PosTranslatorCommon.Tests
         }
 
         [Fact]
+        public void QuantityChangeToZeroTakesTheItemOutOfTheProductTotal()
+        {
+            var records = Journal.Translate(new[]
+            {
+                "1607940300.100 TransactionNumber:\t1006\\n",
+                "1607940301.000 1.\tCOKE 20OZ\t$1.99\\n",
+                "1607940302.000 2.\tCHIPS\t$2.50\\n",
+                "1607940303.000 QUANTITY CHANGE:\t1.0\t0.0\tCHIPS\t$0.00\\n",
+                "1607940304.000 TOTAL\t$1.99\\n",
+                "1607940305.000 \\n",
+            });
+
+            Assert.Equal(1.99, records.Single().transaction.extNum6.Value, 6);
+        }
+
+        [Fact]
         public void SuspendedRecordWithoutTotalTakesTheRunningTotal()
         {
             var records = Journal.Translate(new[]
