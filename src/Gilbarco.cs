@@ -641,8 +641,6 @@ namespace PosTranslatorCommon
             double number;
             bool retVal = false;
 
-            string quantityChangeRegex = @"QUANTITY CHANGE:\t\d+[.]\d\s\d+.\d\t+[A-Za-z0-9&.;#,\s\d(\\)/-]+\t*\d+.\d{2}\\n";
-
             // The raw quantity-change line is always recorded as text first, whether or not it
             // matches an item.
             AddTextLine(ref transaction, dataline, internalEnd);
@@ -818,13 +816,11 @@ namespace PosTranslatorCommon
         }
 
         /// <summary>
-        /// The format string is unused. DateTime.Parse uses the current culture, and bad input
-        /// throws.
+        /// DateTime.Parse uses the current culture, and bad input throws.
         /// </summary>
         public long MakeDateTime(string dateTime)
         {
             DateTime dt;
-            string format = "MM-dd-yyyy HH:mm:ss.000";
 
             dt = DateTime.Parse(dateTime);
 
