@@ -556,12 +556,12 @@ namespace PosTranslatorCommon
         /// Takes the first "T" followed by HH:mm in an ISO-style timestamp. "2020-01-02T07:45:00"
         /// gives 7.45. Anything else is logged and returns 0.
         /// </summary>
-        private double FormatStartTimeFromDate(string dataTime)
+        private double FormatStartTimeFromDate(string dateTime)
         {
             string searchStr = @"T\d{2}:\d{2}";
-            if (Regex.IsMatch(dataTime, searchStr))
+            if (Regex.IsMatch(dateTime, searchStr))
             {
-                string timeVal = Regex.Match(dataTime, searchStr).Value.Trim('T');
+                string timeVal = Regex.Match(dateTime, searchStr).Value.Trim('T');
                 if (!string.IsNullOrEmpty(timeVal))
                 {
                     try
@@ -645,16 +645,16 @@ namespace PosTranslatorCommon
             // matches an item.
             AddTextLine(ref transaction, dataline, internalEnd);
 
-            string scanCode = Regex.Match(dataline, @"QUANTITY CHANGE:\t\d+[.]0\s").Value;
-            if (!string.IsNullOrEmpty(scanCode))
+            string oldQuantityString = Regex.Match(dataline, @"QUANTITY CHANGE:\t\d+[.]0\s").Value;
+            if (!string.IsNullOrEmpty(oldQuantityString))
             {
-                dataline = dataline.Replace(scanCode, "");
+                dataline = dataline.Replace(oldQuantityString, "");
             }
-            // The first number after the label is the old quantity (scanAmount). The next "n.n"
+            // The first number after the label is the old quantity. The next "n.n"
             // followed by tabs is read as the new quantity.
-            scanCode = Regex.Match(scanCode, @"\d+.0\t+").Value;
+            oldQuantityString = Regex.Match(oldQuantityString, @"\d+.0\t+").Value;
 
-            var scanAmount = double.TryParse(scanCode, out number) ? number : 0.0;
+            var oldQuantity = double.TryParse(oldQuantityString, out number) ? number : 0.0;
 
             string prodquantityString = Regex.Match(dataline, @"\d+.\d\t+").Value;
             var quantity = double.TryParse(prodquantityString, out number) ? number : 0.0;
@@ -675,7 +675,7 @@ namespace PosTranslatorCommon
                 // extNum6 removes the old quantity's share at unit price and adds the new amount.
                 // For example, amount 6.00 at new quantity 3 with old quantity 1 gives 15 - 2 + 6
                 // = 19. A quantity of 0 removes the tracked item's amount instead.
-                transaction.extNum6 = transaction.extNum6 - (quantity != 0 ? (amount/quantity)*scanAmount : realQuantities.Where(it => it.description == description && it.quantity == scanAmount).Select(it => it.amount).FirstOrDefault());
+                transaction.extNum6 = transaction.extNum6 - (quantity != 0 ? (amount/quantity)*oldQuantity : realQuantities.Where(it => it.description == description && it.quantity == oldQuantity).Select(it => it.amount).FirstOrDefault());
                 transaction.extNum6 = transaction.extNum6 + amount;
             }
             else transaction.extNum6 = amount;
@@ -699,7 +699,7 @@ namespace PosTranslatorCommon
             {
                 // Only tracked items whose description and old quantity both match are updated, so
                 // duplicates with the same values all change.
-                if(it.description == description && it.quantity == scanAmount)
+                if(it.description == description && it.quantity == oldQuantity)
                 {
                     it.quantity = quantity;
                     it.amount = amount;
@@ -743,7 +743,7 @@ namespace PosTranslatorCommon
             // A leading item number such as "3. " is read as a double and truncated to an int; no
             // match gives 0.
             string itemNumRegex = @"^\s*\d+.\s";
-            string regex = @"\t\d+\t";
+            string codeRegex = @"\t\d+\t";
             string itemNumString = Regex.Match(dataLine, itemNumRegex).Value.Trim();
 
             itemNum = (int)(double.TryParse(itemNumString, out number) ? number : 0.0);
@@ -757,9 +757,9 @@ namespace PosTranslatorCommon
             lineItem.quantity = 1;
             lineItem.text = dataLine.Trim().Replace("\t"," ");
 
-            if (Regex.IsMatch(dataLine, regex))
+            if (Regex.IsMatch(dataLine, codeRegex))
             {
-                string scanCode = Regex.Match(dataLine, regex).Value;
+                string scanCode = Regex.Match(dataLine, codeRegex).Value;
                 lineItem.code = Regex.Match(scanCode, @"\d+").Value;
             }
 
