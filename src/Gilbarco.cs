@@ -296,9 +296,7 @@ namespace PosTranslatorCommon
                 }
             }
 
-            if (startLine & endLine) return true;
-
-            else return false;
+            return startLine && endLine;
         }
 
         /// <summary>
@@ -430,8 +428,7 @@ namespace PosTranslatorCommon
         public string GetEndOfTransactionDetection()
         {
             EndOfTransactionDetection endOfTransactionDetection = new EndOfTransactionDetection();
-            string json = JsonConvert.SerializeObject(endOfTransactionDetection, Formatting.Indented);
-            return json;
+            return JsonConvert.SerializeObject(endOfTransactionDetection, Formatting.Indented);
         }
 
         public class EndOfTransactionDetection
@@ -542,8 +539,7 @@ namespace PosTranslatorCommon
             string[] ss = hourMinute.Split(':');
             try
             {
-                double time = Convert.ToDouble(ss[0]) + (Convert.ToDouble(ss[1]) / 100);
-                return time;
+                return Convert.ToDouble(ss[0]) + (Convert.ToDouble(ss[1]) / 100);
             }
             catch (Exception)
             {
@@ -567,8 +563,7 @@ namespace PosTranslatorCommon
                     try
                     {
                         string[] ss = timeVal.Split(':');
-                        double time = Convert.ToDouble(ss[0]) + (Convert.ToDouble(ss[1]) / 100);
-                        return time;
+                        return Convert.ToDouble(ss[0]) + (Convert.ToDouble(ss[1]) / 100);
                     }
                     catch (Exception)
                     {
@@ -724,8 +719,7 @@ namespace PosTranslatorCommon
                 price = Regex.Match(price, @"[-]?(\d{1,3},{0,1})*\d{1,3}(\.\d{1,2})?").Value;
             }
             else dataline = dataline.Replace(@"\n", "");
-            var amount = double.TryParse(price.Trim(), out number) ? number : 0.0;
-            return amount;
+            return double.TryParse(price.Trim(), out number) ? number : 0.0;
         }
 
         private PosLineItem CreateNewLineItem(ref PosTransaction transaction, ref PosLineItem changeQuantity, ref List<CurrentItem> realQuantities, string dataLine, out int itemNum, string internalEnd)
@@ -820,11 +814,7 @@ namespace PosTranslatorCommon
         /// </summary>
         public long MakeDateTime(string dateTime)
         {
-            DateTime dt;
-
-            dt = DateTime.Parse(dateTime);
-
-            return dt.ToEpochMilliseconds();
+            return DateTime.Parse(dateTime).ToEpochMilliseconds();
         }
     }
 }

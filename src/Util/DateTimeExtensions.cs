@@ -33,8 +33,7 @@ namespace PosTranslatorCommon.Util
         public static DateTime EpochMillisecondsToDateTimeUtc(long milliseconds)
         {
             var timeSpan = TimeSpan.FromMilliseconds(milliseconds);
-            var time = DateTimeExtensions.UtcEpoch.Add(timeSpan);
-            return time;
+            return DateTimeExtensions.UtcEpoch.Add(timeSpan);
         }
 
         /// <summary>
@@ -44,8 +43,7 @@ namespace PosTranslatorCommon.Util
         public static DateTime EpochMillisecondsToDateTimeLocal(long milliseconds)
         {
             var timeSpan = TimeSpan.FromMilliseconds(milliseconds);
-            var time = DateTimeExtensions.LocalEpoch.Add(timeSpan);
-            return time;
+            return DateTimeExtensions.LocalEpoch.Add(timeSpan);
         }      
     }
 }
