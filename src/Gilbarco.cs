@@ -100,31 +100,31 @@ namespace PosTranslatorCommon
             string[] lastTransLines = buffer.Split("\r\n");
 
             bool transLine = false;
-            foreach (var k in lastTransLines)
+            foreach (var line in lastTransLines)
             {
                 // A journal line must begin with a 14-character token followed by a space; a line
                 // without a space, or whose first token has any other length, is purged.
-                if(k.Contains(" "))
+                if(line.Contains(" "))
                 {
-                    string internalStart = k.Split(' ')[0];
+                    string internalStart = line.Split(' ')[0];
                     if(internalStart.Length != 14)
                     {
-                        purgedLines.Add(k);
+                        purgedLines.Add(line);
                         continue;
                     }
                 }
                 else
                 {
-                    purgedLines.Add(k);
+                    purgedLines.Add(line);
                     continue;
                 }
 
                 // A line holding the literal "\n" marker with text after it is a record end and a
                 // following record joined together. The split below keeps the end part, marker
                 // included, as its own line.
-                if (k.Contains("\\n"))
+                if (line.Contains("\\n"))
                 {
-                    string nextLine = k.Split("\\n")[1];
+                    string nextLine = line.Split("\\n")[1];
                     if(!string.IsNullOrEmpty(nextLine))
                     {
                         if (nextLine.Contains(" "))
@@ -135,13 +135,13 @@ namespace PosTranslatorCommon
                             // purged.
                             if (val.Length == 14)
                             {
-                                lines.Add(k.Substring(0, k.IndexOf("\\n") + 2));
-                                lines.Add(k.Substring(k.IndexOf("\\n") + 2));
+                                lines.Add(line.Substring(0, line.IndexOf("\\n") + 2));
+                                lines.Add(line.Substring(line.IndexOf("\\n") + 2));
                                 continue;
                             }
                             else
                             {
-                                purgedLines.Add(k);
+                                purgedLines.Add(line);
                                 continue;
                             }
                         }
@@ -149,8 +149,8 @@ namespace PosTranslatorCommon
                         {
                             // When the trailing part has no space, the end part is kept and the
                             // remainder is purged.
-                            lines.Add(k.Substring(0, k.IndexOf("\\n") + 2));
-                            purgedLines.Add(k.Substring(k.IndexOf("\\n") + 2));
+                            lines.Add(line.Substring(0, line.IndexOf("\\n") + 2));
+                            purgedLines.Add(line.Substring(line.IndexOf("\\n") + 2));
                             continue;
                         }
                     }
@@ -161,17 +161,17 @@ namespace PosTranslatorCommon
                 // reset within one call.
                 if(!transLine)
                 {
-                    if (k.Contains("TransactionNumber:") || k.Contains("Transaction Resumed:") || k.Contains("Refund Transaction"))
+                    if (line.Contains("TransactionNumber:") || line.Contains("Transaction Resumed:") || line.Contains("Refund Transaction"))
                     {
                         transLine = true;
                     }
                     else
                     {
-                        purgedLines.Add(k);
+                        purgedLines.Add(line);
                         continue;
                     }
                 }
-                lines.Add(k);
+                lines.Add(line);
             }
         }
 
@@ -276,18 +276,18 @@ namespace PosTranslatorCommon
             bool startLine = false;
             bool endLine = false;
 
-            foreach (var i in transLines)
+            foreach (var line in transLines)
             {
-                if(!string.IsNullOrEmpty(i))
+                if(!string.IsNullOrEmpty(line))
                 {
-                    if (i.Contains("TransactionNumber:") || i.Contains("Transaction Resumed:") || i.Contains("Refund Transaction"))
+                    if (line.Contains("TransactionNumber:") || line.Contains("Transaction Resumed:") || line.Contains("Refund Transaction"))
                     {
                         startLine = true;
                     }
 
-                    if (i.Contains(" "))
+                    if (line.Contains(" "))
                     {
-                        string val = i.Split(' ')[1];
+                        string val = line.Split(' ')[1];
                         if (val == "\\n")
                         {
                             endLine = true;
@@ -317,11 +317,11 @@ namespace PosTranslatorCommon
 
             List<string> retVal = new List<string>();
             bool foundEnd = false;
-            foreach (var i in transLines)
+            foreach (var line in transLines)
             {
-                if (i.Contains(" "))
+                if (line.Contains(" "))
                 {
-                    string val = i.Split(' ')[1];
+                    string val = line.Split(' ')[1];
                     if (val == "\\n")
                     {
                         foundEnd = true;
@@ -329,12 +329,12 @@ namespace PosTranslatorCommon
                     }
                     else
                     {
-                        if (foundEnd) retVal.Add(i);
+                        if (foundEnd) retVal.Add(line);
                     }
                 }
                 else
                 {
-                    if (foundEnd) retVal.Add(i);
+                    if (foundEnd) retVal.Add(line);
                 }
             }
 
@@ -408,14 +408,14 @@ namespace PosTranslatorCommon
             }
 
             List<string> purgeList = new List<string>();
-            foreach (var i in transLines)
+            foreach (var line in transLines)
             {
-                if (i.Contains("TransactionNumber:") || i.Contains("Transaction Resumed:"))
+                if (line.Contains("TransactionNumber:") || line.Contains("Transaction Resumed:"))
                 {
                     return purgeList;
                 }
 
-                purgeList.Add(i);
+                purgeList.Add(line);
             }
 
             return purgeList;
